@@ -1,0 +1,9 @@
+namespace Zalbemex.DbTools.Common.AppSettings
+{
+    public interface ISettingsUserControl
+    {
+        void Apply();
+        void Init();
+        bool ValidateSettings();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zalbemex.DbTools.Common
+{
+    public delegate void ProgressEventHandler( object sender, ProgressEventArgs e );
+}
