@@ -1,3 +1,5 @@
+using Zalbemex.DbTools.Studio.Common;
+
 namespace Zalbemex.DbTools.Common
 {
     /// <summary>
