@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace Zalbemex.DbTools.Tests
+{
+    /// <summary>
+    /// Closes the modal windows that the code under test opens, from inside their message loop.
+    /// </summary>
+    internal static class Dialogs
+    {
+        /// <summary>
+        /// Each open window whose caption starts with the given text is closed with the result;
+        /// the returned list collects the captions it closed.
+        /// </summary>
+        public static List<string> CloseWhenShown( string caption, DialogResult result )
+        {
+            var closed = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach( Form form in new List<Form>( EnumerateOpenForms() ) )
+                {
+                    if( form.Visible && form.Modal && form.Text.StartsWith( caption ) )
+                    {
+                        closed.Add( form.Text );
+                        form.DialogResult = result;
+                    }
+                }
+            };
+            timer.Start();
+            return closed;
+        }
+
+        private static IEnumerable<Form> EnumerateOpenForms()
+        {
+            foreach( Form form in Application.OpenForms )
+                yield return form;
+        }
+    }
+}
