@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Zalbemex.DbTools.Common;
-using Zalbemex.DbTools.Common.Configuration;
 using Zalbemex.DbTools.Common.Logging;
 using Zalbemex.DbTools.Plugin.Framework;
 using Zalbemex.DbTools.Studio.Forms;

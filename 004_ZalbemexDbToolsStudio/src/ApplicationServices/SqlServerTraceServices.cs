@@ -284,7 +284,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 
 		public ServerType ServerType
 		{
-			get { return ServerType.MsSql; }
+			get { return ServerType.MsSqlServer; }
 		}
 
 		public long GetTableSize( RecentConnection conn )

@@ -7,6 +7,7 @@ using Zalbemex.DbTools.Common;
 using Zalbemex.DbTools.Common.Logging;
 using Zalbemex.DbTools.Studio.Forms;
 using Zalbemex.DbTools.Plugin.Framework;
+using Const=Zalbemex.DbTools.Studio.Properties.Resources;
 
 namespace Zalbemex.DbTools.Studio.Controls
 {
