@@ -9,6 +9,16 @@ if ! dotnet build ZalbemexDbTools.sln -nologo -v q; then
   echo "0 passed, 1 failed"
   exit 1
 fi
+# The SQL Server stand-in (stubs/SqlServerStub) on loopback, for the tests that connect.
+export SQLSTUB_SERVER=127.0.0.1,${SQLSTUB_PORT:-14333}
+data=$(mktemp -d)
+dotnet build stubs/SqlServerStub -nologo -v q >/dev/null || { echo "0 passed, 1 failed"; exit 1; }
+dotnet stubs/SqlServerStub/bin/Debug/net10.0/SqlServerStub.dll --port "${SQLSTUB_PORT:-14333}" --data "$data" \
+  --database Sales --database Inventory --servername stubhost \
+  --login sa:Secret1:sysadmin --login security:Sec1:securityadmin &
+stub=$!
+trap 'kill $stub 2>/dev/null; rm -rf "$data"' EXIT
+for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/${SQLSTUB_PORT:-14333}) 2>/dev/null && break; sleep 0.2; done
 xml=$(mktemp)
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/ZalbemexDbTools.Tests/bin/Debug/net48/ZalbemexDbTools.Tests.dll -parallel none -xml "$xml"
