@@ -101,10 +101,9 @@ namespace Zalbemex.DbTools.Studio.Forms
             button1.Enabled = false;
             // Lets the panel paint before the worker starts.
             Application.DoEvents();
+            // The dialog stays open until the test succeeds: the OK button has no DialogResult of
+            // its own, since setting one on a modal form closes it under Mono.
             connectionWorker.RunWorkerAsync(conn);
-            // The OK button's own DialogResult would close the form on click, so reset it to keep
-            // the dialog open until the test succeeds.
-            this.DialogResult = DialogResult.None;
         }
 
         void connectionWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -222,9 +221,11 @@ namespace Zalbemex.DbTools.Studio.Forms
                 connectingPanel.SendToBack();
                 connectingPanel.Visible = false;
                 button1.Enabled = true;
-                // While a test runs, Cancel only abandons the test and keeps the dialog open. When
-                // no test runs, the button's DialogResult closes the form.
-                this.DialogResult = DialogResult.None;
+                // While a test runs, Cancel only abandons the test and keeps the dialog open.
+            }
+            else
+            {
+                this.DialogResult = DialogResult.Cancel;
             }
         }
 
@@ -254,7 +255,6 @@ namespace Zalbemex.DbTools.Studio.Forms
             // button1
             // 
             this.button1.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.button1.DialogResult = DialogResult.OK;
             this.button1.FlatStyle = FlatStyle.System;
             this.button1.Location = new Point(230, 216);
             this.button1.Name = "button1";
@@ -267,7 +267,6 @@ namespace Zalbemex.DbTools.Studio.Forms
             // button2
             // 
             this.button2.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.button2.DialogResult = DialogResult.Cancel;
             this.button2.FlatStyle = FlatStyle.System;
             this.button2.Location = new Point(312, 216);
             this.button2.Name = "button2";
