@@ -20,7 +20,7 @@ stub=$!
 trap 'kill $stub 2>/dev/null; rm -rf "$data"' EXIT
 for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/${SQLSTUB_PORT:-14333}) 2>/dev/null && break; sleep 0.2; done
 xml=$(mktemp)
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+timeout 1200 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/ZalbemexDbTools.Tests/bin/Debug/net48/ZalbemexDbTools.Tests.dll -parallel none -xml "$xml"
 rc=$?
 passed=$(grep -o ' passed="[0-9]*"' "$xml" | head -1 | tr -dc 0-9)

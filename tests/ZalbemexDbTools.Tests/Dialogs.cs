@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -9,10 +10,10 @@ namespace Zalbemex.DbTools.Tests
     internal static class Dialogs
     {
         /// <summary>
-        /// Each open window whose caption starts with the given text is closed with the result;
-        /// the returned list collects the captions it closed.
+        /// The next open window whose caption starts with the given text is closed with the result,
+        /// after the optional inspect has seen it; the returned list collects the caption it closed.
         /// </summary>
-        public static List<string> CloseWhenShown( string caption, DialogResult result )
+        public static List<string> CloseWhenShown( string caption, DialogResult result, Action<Form> inspect = null )
         {
             var closed = new List<string>();
             var timer = new Timer { Interval = 100 };
@@ -22,8 +23,12 @@ namespace Zalbemex.DbTools.Tests
                 {
                     if( form.Visible && form.Modal && form.Text.StartsWith( caption ) )
                     {
+                        timer.Stop();
                         closed.Add( form.Text );
+                        if( inspect != null )
+                            inspect( form );
                         form.DialogResult = result;
+                        return;
                     }
                 }
             };
