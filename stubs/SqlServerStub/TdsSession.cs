@@ -24,7 +24,6 @@ namespace SqlServerStub
     public class TdsSession
     {
         private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttn = 0x20;
-        private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         private readonly TcpClient _client;
         private readonly Stream _stream;
@@ -199,7 +198,7 @@ namespace SqlServerStub
                 return w.ToArray();
             }
             w.EnvChange( 1, Database, "master" );
-            w.Byte( 0xE3 ).UShort( 8 ).Byte( 7 ).Byte( 5 ).Bytes( Collation ).Byte( 0 );
+            w.Byte( 0xE3 ).UShort( 8 ).Byte( 7 ).Byte( 5 ).Bytes( TdsValues.Collation ).Byte( 0 );
             string progName = "Microsoft SQL Server";
             w.Byte( 0xAD ).UShort( (ushort)( 1 + 4 + 1 + progName.Length * 2 + 4 ) ).Byte( 1 ).Bytes( new byte[] { 0x74, 0x00, 0x00, 0x04 } )
                 .BVarchar( progName ).Bytes( new byte[] { 10, 50, 0x06, 0x40 } );

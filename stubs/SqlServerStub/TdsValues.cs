@@ -8,7 +8,7 @@ namespace SqlServerStub
 {
     public static class TdsValues
     {
-        private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         /// <summary>
         /// Reads one TYPE_INFO and value; null comes back as DBNull.
