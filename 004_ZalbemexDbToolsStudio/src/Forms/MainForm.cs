@@ -150,9 +150,7 @@ namespace Zalbemex.DbTools.Studio.Forms
             Control shown = FindWindow( instance );
             if( shown != null )
             {
-                foreach( XPTabPage page in tabPlugins.TabPages )
-                    if( page.Control == shown )
-                        tabPlugins.SelectedTabPage = page;
+                tabPlugins.SelectedTabPage = FindPage( shown );
                 return instance;
             }
 
@@ -191,14 +189,9 @@ namespace Zalbemex.DbTools.Studio.Forms
             if( window != null )
             {
                 _plugins.Remove( window );
-                foreach( XPTabPage page in tabPlugins.TabPages )
-                {
-                    if( page.Control == window )
-                    {
-                        tabPlugins.TabPages.Remove( page );
-                        break;
-                    }
-                }
+                XPTabPage page = FindPage( window );
+                if( page != null )
+                    tabPlugins.TabPages.Remove( page );
             }
             plugin.Close();
         }
@@ -213,6 +206,16 @@ namespace Zalbemex.DbTools.Studio.Forms
                 if( conn.Equals( plugin.Connection ) )
                     ClosePlugin( plugin, false );
             }
+        }
+
+        private XPTabPage FindPage( Control window )
+        {
+            foreach( XPTabPage page in tabPlugins.TabPages )
+            {
+                if( page.Control == window )
+                    return page;
+            }
+            return null;
         }
 
         private Control FindWindow( IPlugin plugin )
