@@ -107,6 +107,13 @@ namespace Zalbemex.DbTools.Tests
             XPTabPage page = Assert.Single( tabs.TabPages.Cast<XPTabPage>() );
             Assert.Equal( new object[] { "Inventory", "Sales" }, ( (ListBox)page.Control ).Items.Cast<object>().ToArray() );
 
+            // Mono raises NodeMouseClick for a click on the +/- box too: that click is the tree's.
+            int y = server.Bounds.Top + server.Bounds.Height / 2;
+            int box = Enumerable.Range( 0, server.Bounds.Left ).First( x => Tree( form ).HitTest( x, y ).Location == TreeViewHitTestLocations.PlusMinus );
+            Call( MainForm.ServerExplorer, "treeConnections_NodeMouseClick", Tree( form ), new TreeNodeMouseClickEventArgs( server, MouseButtons.Left, 1, box, y ) );
+            Assert.True( server.IsExpanded );
+            Assert.Single( tabs.TabPages.Cast<XPTabPage>() );
+
             MainForm.ServerExplorer.RefreshPluginState();
             Assert.Equal( "Open Example", server.Nodes[0].Text );
 

@@ -775,8 +775,9 @@ namespace Zalbemex.DbTools.Studio.Controls
         private void treeConnections_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             // Only left clicks are handled. Right clicks are left to the context menu's Opening
-            // handler.
-            if (e.Button != MouseButtons.Left)
+            // handler, and a click on the +/- box to the tree itself, which toggles the node.
+            if (e.Button != MouseButtons.Left
+                || treeConnections.HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus)
                 return;
             if (e.Node != treeConnections.SelectedNode && e.Node != null)
             {
