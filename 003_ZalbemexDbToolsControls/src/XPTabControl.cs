@@ -40,6 +40,9 @@ namespace Zalbemex.DbTools.Controls
       _header			= new XPTabControlHeader(this, false);
       _btnLeft.Text	= "<";
       _btnRight.Text	= ">";
+      // Mono paints a button's text only where its line fits inside the border: at the header's
+      // height that takes the padding of -1.
+      _btnLeft.Padding	= _btnRight.Padding	= new Padding(-1);
       _btnLeft.Click	+= delegate { ScrollHeader(-1); };
       _btnRight.Click	+= delegate { ScrollHeader(1); };
       _headerStrip.Controls.Add(_header);
