@@ -108,9 +108,10 @@ namespace Zalbemex.DbTools.Tests
             Assert.Equal( new object[] { "Inventory", "Sales" }, ( (ListBox)page.Control ).Items.Cast<object>().ToArray() );
 
             // Mono raises NodeMouseClick for a click on the +/- box too: that click is the tree's.
+            TreeView tree = Tree( form );
             int y = server.Bounds.Top + server.Bounds.Height / 2;
-            int box = Enumerable.Range( 0, server.Bounds.Left ).First( x => Tree( form ).HitTest( x, y ).Location == TreeViewHitTestLocations.PlusMinus );
-            Call( MainForm.ServerExplorer, "treeConnections_NodeMouseClick", Tree( form ), new TreeNodeMouseClickEventArgs( server, MouseButtons.Left, 1, box, y ) );
+            int box = Enumerable.Range( 0, server.Bounds.Left ).First( x => tree.HitTest( x, y ).Location == TreeViewHitTestLocations.PlusMinus );
+            Call( MainForm.ServerExplorer, "treeConnections_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs( server, MouseButtons.Left, 1, box, y ) );
             Assert.True( server.IsExpanded );
             Assert.Single( tabs.TabPages.Cast<XPTabPage>() );
 
