@@ -63,8 +63,9 @@ namespace Zalbemex.DbTools.Common
 
         public override int GetHashCode()
         {
-            return ServerName.GetHashCode() ^ DatabaseName.GetHashCode() ^ TableName.GetHashCode() ^ UserName.GetHashCode() ^
-                    ServerType.GetHashCode() ^ TableOwnerName.GetHashCode();
+            StringComparer cmp = StringComparer.CurrentCultureIgnoreCase;
+            return cmp.GetHashCode( ServerName ?? "" ) ^ cmp.GetHashCode( DatabaseName ?? "" ) ^ cmp.GetHashCode( TableName ?? "" ) ^ cmp.GetHashCode( UserName ?? "" ) ^
+                    ServerType.GetHashCode() ^ cmp.GetHashCode( TableOwnerName ?? "" );
         }
 
         public static RecentConnection FromFile( string fileName )
@@ -91,6 +92,7 @@ namespace Zalbemex.DbTools.Common
             clone.ServerType = ServerType;
             clone.TableOwnerName = TableOwnerName;
             clone.EffectiveServerName = EffectiveServerName;
+            clone.FileName = FileName;
 
             return clone;
         }
@@ -253,7 +255,7 @@ namespace Zalbemex.DbTools.Common
 
         public int Compare( object x, object y )
         {
-            return ( x as RecentConnection ).ServerName.CompareTo( ( y as RecentConnection ).ServerName );
+            return String.Compare( ( x as RecentConnection ).ServerName, ( y as RecentConnection ).ServerName );
         }
 
         #endregion

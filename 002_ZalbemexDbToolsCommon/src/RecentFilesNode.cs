@@ -37,7 +37,7 @@ namespace Zalbemex.DbTools.Common
 
         public override int GetHashCode()
         {
-            return FileName.GetHashCode();
+            return FileName == null ? 0 : System.StringComparer.CurrentCultureIgnoreCase.GetHashCode( FileName );
         }
 
         public string FileName // File path name Get; Set method

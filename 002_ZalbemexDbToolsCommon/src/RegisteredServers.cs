@@ -37,6 +37,7 @@ namespace Zalbemex.DbTools.Common
                         result.Add( conn );
                     }
                 }
+                key.Close();
             }
             catch
             {

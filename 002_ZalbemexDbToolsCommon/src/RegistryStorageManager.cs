@@ -139,7 +139,7 @@ namespace Zalbemex.DbTools.Common
                 }
             }
 
-            while( _files.Count > _count )
+            while( _files.Count > 0 && _files.Count >= _count )
             {
                 _files.RemoveAt( _files.Count - 1 );
             }

@@ -24,15 +24,18 @@ namespace Zalbemex.DbTools.Tests
             saved.Add( conn );
             saved.Add( new RecentConnection { ServerName = "srvA", AuthenticationMode = AuthenticationMode.Windows } );
             saved.Add( conn.Clone() );   // an equal item is not added twice
+            saved.Add( new RecentConnection { AuthenticationMode = AuthenticationMode.Windows } );   // the local server
             saved.Save( TestKey );
+            Assert.Equal( conn.GetHashCode(), new RecentConnection { ServerName = "SRVB", UserName = "SA" }.GetHashCode() );
 
             var loaded = new RegistryStorageManager { RecentItemType = typeof( RecentConnection ) };
             loaded.Load( TestKey );
             Registry.CurrentUser.DeleteSubKeyTree( TestKey );
 
-            Assert.Equal( 2, loaded.Items.Count );
-            var first = (RecentConnection)loaded.Items[0];
-            var second = (RecentConnection)loaded.Items[1];
+            Assert.Equal( 3, loaded.Items.Count );
+            Assert.Null( ( (RecentConnection)loaded.Items[0] ).ServerName );
+            var first = (RecentConnection)loaded.Items[1];
+            var second = (RecentConnection)loaded.Items[2];
             Assert.Equal( "srvA", first.ServerName );   // sorted by server name
             Assert.Equal( AuthenticationMode.Windows, first.AuthenticationMode );
             Assert.Null( first.PasswordInRegistry );

@@ -40,7 +40,7 @@ namespace Zalbemex.DbTools.Common.Rss
         /// </summary>
         private void SetText( object sender, TextEventArgs e )
         {
-            _browser.DocumentText = "<html>" + HttpUtility.HtmlDecode( e.Message ) + "</html>";
+            _browser.DocumentText = "<html>" + e.Message + "</html>";
         }
 
         /// <summary>
@@ -84,8 +84,14 @@ namespace Zalbemex.DbTools.Common.Rss
                 Stream newsStream = rssrequest.GetResponse().GetResponseStream();
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load( newsStream );
-                newsStream.Close();
+                try
+                {
+                    doc.Load( newsStream );
+                }
+                finally
+                {
+                    newsStream.Close();
+                }
                 try
                 {
                     // Cache the new RSS feed
