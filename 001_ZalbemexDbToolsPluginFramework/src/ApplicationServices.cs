@@ -36,8 +36,7 @@ namespace Zalbemex.DbTools.Plugin.Framework
             // Get all of the types in the assembly that is marked as the "main" assembly
             Type[] exportedTypes = _asm.GetExportedTypes();
 
-            // If two exported types match, the second Add throws ArgumentException because the key
-            // already exists.
+            // If two exported types match, the first one found is the service.
             foreach (Type exportedType in exportedTypes)
             {
                 // Find all of our custom interfaces implemented by this class
@@ -47,7 +46,7 @@ namespace Zalbemex.DbTools.Plugin.Framework
                 foreach (Type interfaceType in interfaceTypes)
                 {
                     // If an interface matching the type passed in is found, try to create an instance
-                    if (interfaceType.Name == type.Name)
+                    if (interfaceType.Name == type.Name && !_foundServices.ContainsKey(type))
                     {
                         // We are looking for 1st class "plugins" so instantiate a new instance of this type
                         // Right now this only supports a default constructor

@@ -84,11 +84,16 @@ namespace Zalbemex.DbTools.Plugin.Framework
         public RecentConnection Connection
         {
             get { return _connection; }
-            // Each assignment opens a new SqlConnection without closing the previous one. Open
+            // Each assignment closes the previous SqlConnection and opens a new one. Open
             // throws if the server cannot be reached, and then neither Connected nor OnConnected
             // run.
             set
             {
+                if (_sqlConn != null)
+                {
+                    _sqlConn.Close();
+                }
+
                 // Keep track of the connection.
                 _connection = value;
                 _sqlConn = new SqlConnection(DatabaseServices.GetConnectionString(_connection));

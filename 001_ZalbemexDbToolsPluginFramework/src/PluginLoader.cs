@@ -52,32 +52,32 @@ namespace Zalbemex.DbTools.Plugin.Framework
             Type factoryType = null;
             Assembly pluginAsm = null;
             byte[] publicKey;
+            Type[] types;
 
             try
             {
-                // Any load failure, including bad images or access errors, is swallowed and the
-                // file is ignored.
+                // Any load failure, including bad images, access errors or dependencies that
+                // can't be resolved, is swallowed and the file is ignored.
                 pluginAsm = Assembly.LoadFrom(Path.Combine(this._currentPath, pluginName));
                 publicKey = pluginAsm.GetName().GetPublicKey();
+                types = pluginAsm.GetExportedTypes();
             }
             catch
             {
-                return;             // file is not .NET assembly
+                return;             // file is not .NET assembly, or its types can't be loaded
             }
 
             //
             // Check if there are any "Plugin" class in this assembly
             //
-            Type[] types = pluginAsm.GetExportedTypes();
             foreach (Type type in types)
             {
                 Type[] typeInterfaces = type.GetInterfaces();
                 foreach (Type typeInterface in typeInterfaces)
                 {
-                    // The interface is recognised by name plus namespace prefix, not by type
-                    // identity, so a copy of IPluginFactory from another assembly also qualifies.
-                    if (typeInterface.Name.Equals("IPluginFactory") &&
-                        typeInterface.FullName.StartsWith("Zalbemex"))
+                    // The interface is recognised by type identity: a same-named copy of
+                    // IPluginFactory from another assembly could not be cast to it.
+                    if (typeInterface == typeof(IPluginFactory))
                     {
                         // The break only leaves the interface loop; a later exported type can
                         // still replace the chosen factory type.

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -63,6 +65,25 @@ namespace Zalbemex.DbTools.Tests
             Assert.IsType<ExamplePluginFactory>( factory );
             loader.AddPluginAssembly( "Zalbemex.DbTools.Common.dll" );   // no factory in it: nothing added
             Assert.Single( loader.PluginFactories );
+
+            // A plug-in whose base class's assembly is missing, and one whose factory interface is
+            // only named IPluginFactory: both are skipped.
+            string dir = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() );
+            Directory.CreateDirectory( dir );
+            Type missing = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "MissingBase" ), AssemblyBuilderAccess.Run )
+                .DefineDynamicModule( "MissingBase" ).DefineType( "Base", TypeAttributes.Public ).CreateType();
+            var orphan = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "Orphan" ), AssemblyBuilderAccess.Save, dir );
+            orphan.DefineDynamicModule( "Orphan", "Orphan.dll" ).DefineType( "Derived", TypeAttributes.Public, missing ).CreateType();
+            orphan.Save( "Orphan.dll" );
+            var other = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "Other" ), AssemblyBuilderAccess.Save, dir );
+            ModuleBuilder module = other.DefineDynamicModule( "Other", "Other.dll" );
+            Type named = module.DefineType( "Zalbemex.Other.IPluginFactory", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract ).CreateType();
+            module.DefineType( "Zalbemex.Other.Factory", TypeAttributes.Public, null, new[] { named } ).CreateType();
+            other.Save( "Other.dll" );
+            loader.AddPluginAssembly( Path.Combine( dir, "Orphan.dll" ) );
+            loader.AddPluginAssembly( Path.Combine( dir, "Other.dll" ) );
+            Assert.Single( loader.PluginFactories );
+            Directory.Delete( dir, true );
         }
 
         [Fact]
