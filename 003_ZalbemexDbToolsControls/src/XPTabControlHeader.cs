@@ -31,6 +31,12 @@ namespace Zalbemex.DbTools.Controls
       UpdateStyles();
     }
 
+    protected override void Dispose(bool disposing)
+    {
+      if(disposing) _toolTip.Dispose();
+      base.Dispose(disposing);
+    }
+
     protected override void OnMouseMove(MouseEventArgs e) 
     {
       base.OnMouseMove (e);
@@ -59,6 +65,7 @@ namespace Zalbemex.DbTools.Controls
     {
       Region r	= new Region(e.ClipRectangle);
       e.Graphics.Clip	= r;
+      r.Dispose();
 
       base.OnPaint (e);
       // Movable tabs start one fixed-page gap in from the left and fixed tabs start at LeftIndent.
@@ -181,8 +188,11 @@ namespace Zalbemex.DbTools.Controls
       int	deltaY				= bottomY - top;
 
       GraphicsPath path	= GetLockedButtonPath(currPos, page);
-      g.FillPath(GetBackBrush(page, page.Width, ClientSize.Height), path);
+      Brush backBrush	= GetBackBrush(page, page.Width, ClientSize.Height);
+      g.FillPath(backBrush, path);
       g.DrawPath(SystemPens.ControlDark, path);
+      backBrush.Dispose();
+      path.Dispose();
 
       Font font	= page.Font;
       if(page.Selected)
@@ -200,11 +210,13 @@ namespace Zalbemex.DbTools.Controls
       StringFormat fmt	= new StringFormat(StringFormat.GenericDefault);
       fmt.Alignment		= StringAlignment.Near;
       g.DrawString(page.Text, font, page.Selected ? page.SelectedTextBrush : page.BackTextBrush,
-        new Rectangle(currPos + textX, textY + top, currPos + page.Width - textX, (int) sz.Height), 
+        new Rectangle(currPos + textX, textY + top, page.Width - textX, (int) sz.Height), 
         fmt);
+      fmt.Dispose();
+      if(page.Selected) font.Dispose();
 
       if(page.EffectiveImage != null) {
-        int imgY	= top + (deltaY - page.ImageHeight) / 2;
+        int imgY	= (deltaY - page.ImageHeight) / 2;
         // Keeps the icon at least one pixel below the top so it does not touch the outline.
         if(imgY == 0) imgY	= 1;
         g.DrawImage(page.EffectiveImage, currPos + imgX, imgY + top, page.ImageWidth, page.ImageHeight);
@@ -251,8 +263,11 @@ namespace Zalbemex.DbTools.Controls
       GraphicsPath path	= GetStdButtonPath(currPos, page);
       // The brush is built for a 2 pixel wide rectangle. A vertical gradient depends only on
       // height, so the width does not change the colours.
-      g.FillPath(GetBackBrush(page, 2, ClientSize.Height - 1), path);
+      Brush backBrush	= GetBackBrush(page, 2, ClientSize.Height - 1);
+      g.FillPath(backBrush, path);
       g.DrawPath(SystemPens.ControlDark, path);
+      backBrush.Dispose();
+      path.Dispose();
 
       Font font	= page.Font;
       if(page.Selected)
@@ -267,8 +282,10 @@ namespace Zalbemex.DbTools.Controls
       StringFormat fmt	= new StringFormat(StringFormat.GenericDefault);
       fmt.Alignment		= StringAlignment.Near;
       g.DrawString(page.Text, font, page.Selected ? page.SelectedTextBrush : page.BackTextBrush,
-        new Rectangle(currPos + textX, textY + top, currPos + page.Width - textX, (int) sz.Height), 
+        new Rectangle(currPos + textX, textY + top, page.Width - textX, (int) sz.Height), 
         fmt);
+      fmt.Dispose();
+      if(page.Selected) font.Dispose();
 
       if(page.EffectiveImage != null) {
         int imgY	= (deltaY - page.ImageHeight) / 2;
@@ -301,6 +318,7 @@ namespace Zalbemex.DbTools.Controls
         else					path = GetStdButtonPath(currPos, pages[i]);
         if(path.IsVisible(new Point(e.X, e.Y)))
           xpPage		= pages[i];
+        path.Dispose();
 
         if(i < pages.Length - 1) {
           if(_paintFixedTabs)	path = GetLockedButtonPath(currPos + pages[i].Width + _tabCtrl.DistBetweenFixedPages, pages[i + 1]);
@@ -308,6 +326,7 @@ namespace Zalbemex.DbTools.Controls
 
           if(path.IsVisible(new Point(e.X, e.Y)))
             xpPage2		= pages[i + 1];
+          path.Dispose();
         }
         // selected page overlaps on the right, so the one on the right
         // one has precedence.
@@ -354,9 +373,7 @@ namespace Zalbemex.DbTools.Controls
             {
                 int currLeft = this.Left;
                 int increment = 1;
-                // Moves of 40 pixels or less jump straight to the target only when smooth
-                // scrolling is off. With smooth scrolling on, such moves are ignored here and Left
-                // stays where it is.
+                // Moves of 40 pixels or less jump straight to the target.
                 if (currLeft > newLeft && currLeft - newLeft > 40)
                 {
                     for (int i = 0; i < 20; ++i)
@@ -406,6 +423,10 @@ namespace Zalbemex.DbTools.Controls
                         this.Left += 1;
                         this.Refresh();
                     }
+                    this.Left = newLeft;
+                }
+                else
+                {
                     this.Left = newLeft;
                 }
             }

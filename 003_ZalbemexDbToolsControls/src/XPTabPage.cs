@@ -164,8 +164,11 @@ namespace Zalbemex.DbTools.Controls
           // is in a header. Movable tabs add 90% of ItemSize.Height for the pointed edge: with a
           // height of 20, that is 18 pixels.
           Graphics g	= Graphics.FromHwnd(HeaderControl.Handle);
+          Font bold	= new Font(Font, FontStyle.Bold);
           int sz		= (int) g.MeasureString(Text, 
-            new Font(Font, FontStyle.Bold), 1028).Width;
+            bold, 1028).Width;
+          bold.Dispose();
+          g.Dispose();
           if(this.Fixed)
             return sz + 10 + this.ImageWidth;
           else
@@ -195,7 +198,7 @@ namespace Zalbemex.DbTools.Controls
       get { return _imageIndex; }
       set { 
         _imageIndex = value; 
-        _tab.HeaderContainer.Refresh();
+        HeaderControl.Refresh();
       }
     }
 

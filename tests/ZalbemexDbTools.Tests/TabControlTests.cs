@@ -118,6 +118,10 @@ namespace Zalbemex.DbTools.Tests
             Assert.Equal( 0, pages[2].Left );
             Assert.True( tabs.HeaderContainer.Left < 0 );
 
+            tabs.HeaderContainer.Left -= 30;   // the page is partly hidden: a short scroll shows it
+            tabs.FirstVisibleTabPage = pages[2];
+            Assert.Equal( 0, pages[2].Left );
+
             tabs.FirstVisibleTabPage = pages[0];
             Assert.Equal( 0, tabs.HeaderContainer.Left );
         }
