@@ -97,6 +97,7 @@ namespace Zalbemex.DbTools.Tests
         {
             SqlConnection.ClearAllPools();
             RecentConnection conn = Conn();
+            _db.TestConnection( conn );   // leaves idle pooled sessions of this process
             Assert.False( _db.IsAgentRunning( conn ) );
             Assert.False( _db.IsDatabaseInUse( conn ) );
 

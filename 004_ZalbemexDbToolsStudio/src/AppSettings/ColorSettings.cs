@@ -207,11 +207,10 @@ namespace Zalbemex.DbTools.Studio.AppSettings
         }
 
         /// <summary>
-        /// Shares its published name with GridHighlightColor, so the two show with the same label;
-        /// the constructor sets its colour, not the attribute.
+        /// The constructor sets its colour, not the attribute.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::Zalbemex.DbTools.Common.PublishedName( "Grid highlight color" )]
+        [global::Zalbemex.DbTools.Common.PublishedName( "Aggregation row back color" )]
         [global::System.Configuration.DefaultSettingValueAttribute( "Red" )]
         public System.Drawing.Color AggregationRowBackColor
         {

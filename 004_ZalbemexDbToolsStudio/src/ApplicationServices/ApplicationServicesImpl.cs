@@ -25,12 +25,14 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		/// </summary>
 		public RecentConnection ConnectToTheServer()
 		{
-			ServerConnectionForm form = new ServerConnectionForm( (RecentConnection[])MainForm.RecentServersManager.Items.ToArray( typeof( RecentConnection ) ) );
-			if ( form.ShowDialog() == System.Windows.Forms.DialogResult.OK )
+			using ( ServerConnectionForm form = new ServerConnectionForm( (RecentConnection[])MainForm.RecentServersManager.Items.ToArray( typeof( RecentConnection ) ) ) )
 			{
-				MainForm.ServerExplorer.AddServer( form.Connection );
-				MainForm.RecentServersManager.Add( form.Connection );
-				return form.Connection;
+				if ( form.ShowDialog() == System.Windows.Forms.DialogResult.OK )
+				{
+					MainForm.ServerExplorer.AddServer( form.Connection );
+					MainForm.RecentServersManager.Add( form.Connection );
+					return form.Connection;
+				}
 			}
 			return null;
 		}
@@ -41,11 +43,13 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		/// </summary>
 		public RecentConnection ConnectToTheServer( RecentConnection connection )
 		{
-            ServerConnectionForm form = new ServerConnectionForm( connection );
-            form.ReadOnly = false;
-            if ( form.ShowDialog() == System.Windows.Forms.DialogResult.OK )
+            using ( ServerConnectionForm form = new ServerConnectionForm( connection ) )
             {
-                return form.Connection;
+                form.ReadOnly = false;
+                if ( form.ShowDialog() == System.Windows.Forms.DialogResult.OK )
+                {
+                    return form.Connection;
+                }
             }
             return null;
 		}
@@ -78,6 +82,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 
 			ExceptionListForm exListForm = new ExceptionListForm( exceptions, caption, statusText );
 			exListForm.ShowDialog();
+			exListForm.Dispose();
 		}
 
 		#endregion

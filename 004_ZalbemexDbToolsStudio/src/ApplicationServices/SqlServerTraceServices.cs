@@ -251,8 +251,8 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 
 		public bool Exists( RecentConnection conn )
 		{
-			// Owner names are selected but not compared: a same-named table under any owner counts
-			// as existing. The match ignores case.
+			// A set owner name must match too; without one, a same-named table under any owner
+			// counts as existing. The match ignores case.
 			string strSQL = "USE [" + EscapeBracketName( conn.DatabaseName ) + "] select TableName = so.name, OwnerName = users.name from dbo.sysobjects so join dbo.sysusers users on (users.uid = so.uid) where so.type = 'U' order by so.name";
 			DataTable dt = ExecuteSql( conn, strSQL );
 			// Filtering by object type
@@ -260,7 +260,8 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 			{
 				string table = (string)dt.Rows[i][0];
 
-				if ( String.Compare( table, conn.TableName, true ) == 0 )
+				if ( String.Compare( table, conn.TableName, true ) == 0 &&
+					( String.IsNullOrEmpty( conn.TableOwnerName ) || String.Compare( (string)dt.Rows[i][1], conn.TableOwnerName, true ) == 0 ) )
 				{
 					return true;
 				}
@@ -460,6 +461,9 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 
 		public bool IsDatabaseInUse( RecentConnection conn )
 		{
+			// Idle pooled connections of this process are closed first, so that they are not
+			// counted as sessions.
+			SqlConnection.ClearAllPools();
 			int count = (int)ExecuteScalar( conn, _SQL_CHECK_DB_IN_USE );
             // The count includes the connection opened for this query, so more than one means
             // another session with this application name is connected.

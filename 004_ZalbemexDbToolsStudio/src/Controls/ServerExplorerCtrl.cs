@@ -73,6 +73,7 @@ namespace Zalbemex.DbTools.Studio.Controls
                     // try to reconnect
                     ServerConnectionForm connectionForm = new ServerConnectionForm(conn);
                     DialogResult dlgResult = connectionForm.ShowDialog();
+                    connectionForm.Dispose();
                     if (dlgResult != DialogResult.OK)
                     {
                         this.treeConnections.SelectedNode.Collapse();
@@ -188,6 +189,7 @@ namespace Zalbemex.DbTools.Studio.Controls
                 nodeServer.Expand();
                 MainForm.RecentServersManager.Add(conn);
             }
+            connectionForm.Dispose();
         }
 
         private void treeConnections_AfterExpand(object sender, TreeViewEventArgs e)
@@ -433,12 +435,19 @@ namespace Zalbemex.DbTools.Studio.Controls
             {
                 ServerConnectionForm connectionForm = new ServerConnectionForm(conn);
                 DialogResult dlgResult = connectionForm.ShowDialog();
+                connectionForm.Dispose();
                 if (dlgResult != DialogResult.OK)
                 {
                     node.Collapse();
                     return;
                 }
-                node.Expand();
+                if (!node.IsExpanded)
+                {
+                    // Expanding raises AfterExpand, which runs this method again, now connected,
+                    // and that run loads the children.
+                    node.Expand();
+                    return;
+                }
             }
 
             Cursor = Cursors.WaitCursor;
@@ -617,6 +626,7 @@ namespace Zalbemex.DbTools.Studio.Controls
                 {
                     ServerConnectionForm connectionForm = new ServerConnectionForm(conn);
                     DialogResult dlgResult = connectionForm.ShowDialog();
+                    connectionForm.Dispose();
                     if (dlgResult != DialogResult.OK)
                     {
                         node1.Collapse();
@@ -678,6 +688,7 @@ namespace Zalbemex.DbTools.Studio.Controls
             {
                 ServerConnectionForm connectionForm = new ServerConnectionForm(conn);
                 DialogResult dlgResult = connectionForm.ShowDialog();
+                connectionForm.Dispose();
                 if (dlgResult != DialogResult.OK)
                 {
                     node.Collapse();
