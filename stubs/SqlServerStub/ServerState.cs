@@ -96,7 +96,7 @@ namespace SqlServerStub
         public List<TdsSession> LiveSessions()
         {
             lock( this )
-                return Sessions.Where( s => s.LoginName != null ).ToList();
+                return Sessions.Where( s => s.LoginName != null && s.ClientConnected ).ToList();
         }
     }
 }

@@ -44,6 +44,15 @@ namespace SqlServerStub
             Spid = state.AddSession( this );
         }
 
+        /// <summary>
+        /// False once the client has closed its end, even before this session's thread has read
+        /// the end of its stream, as SQL Server drops a session whose client has gone.
+        /// </summary>
+        public bool ClientConnected
+        {
+            get { return !( _client.Client.Poll( 0, SelectMode.SelectRead ) && _client.Client.Available == 0 ); }
+        }
+
         public void Run()
         {
             try
