@@ -114,7 +114,7 @@ namespace Zalbemex.DbTools.Plugin.Framework
             get { return _factories; }
         }
 
-        public List <IPlugin> InitilaizedPlugins
+        public List <IPlugin> InitializedPlugins
         {
             get { return _initializedPlugins; }
         }

@@ -9,7 +9,7 @@ namespace Zalbemex.DbTools.Plugin.Framework
     /// </remarks>
     public sealed class  PluginRegistrar
     {
-        private PluginLoader _watcher;
+        private PluginLoader _loader;
 
         /// <summary>
         /// All loading happens in the constructor; the resulting loader is kept only in a private
@@ -17,13 +17,13 @@ namespace Zalbemex.DbTools.Plugin.Framework
         /// </summary>
         public PluginRegistrar(string pluginPattern)
         {
-            StubLoad(pluginPattern);
+            LoadPlugins(pluginPattern);
         }
 
-        private void StubLoad(
+        private void LoadPlugins(
             string  assembliesPattern)
         {
-            _watcher = new PluginLoader(assembliesPattern);
+            _loader = new PluginLoader(assembliesPattern);
         }
     }
 }

@@ -95,9 +95,9 @@ namespace Zalbemex.DbTools.Studio.Controls
         {
             // The uninstall caption is only rewritten when exactly one plugin is initialized.
             // Otherwise it keeps its designer text.
-            if (Program.pluginLoader.InitilaizedPlugins.Count == 1)
+            if (Program.pluginLoader.InitializedPlugins.Count == 1)
             {
-                menuDeinstallPlugin.Text = "Uninstall " + Program.pluginLoader.InitilaizedPlugins[0].DisplayName;
+                menuDeinstallPlugin.Text = "Uninstall " + Program.pluginLoader.InitializedPlugins[0].DisplayName;
             }
         }
 

@@ -101,7 +101,7 @@ namespace Zalbemex.DbTools.Studio.Forms
             {
                 IPlugin plugin = factory.CreatePluginInstance();
                 plugin.Init();
-                Program.pluginLoader.InitilaizedPlugins.Add( plugin );
+                Program.pluginLoader.InitializedPlugins.Add( plugin );
                 _serverExplorer.RegisterPluginCommands( factory );
             }
             _serverExplorer.PluginRegistrationComplete();
