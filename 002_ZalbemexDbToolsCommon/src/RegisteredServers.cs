@@ -68,14 +68,14 @@ namespace Zalbemex.DbTools.Common
                             if( node.Name != "Server" )
                                 continue;
 
-                            string AuthenticationType = node ["ConnectionInformation"] ["AuthenticationType"].InnerText;
+                            string authenticationType = node ["ConnectionInformation"] ["AuthenticationType"].InnerText;
 
                             var conn = new RecentConnection();
 
                             conn.ServerName = node["ConnectionInformation"]["ServerName"].InnerText;
                             conn.ServerType = ServerType.MsSqlServer;
 
-                            if( AuthenticationType == "1" )
+                            if( authenticationType == "1" )
                             {
                                 conn.AuthenticationMode = AuthenticationMode.SQLServer;
                                 conn.UserName = node["ConnectionInformation"]["UserName"].InnerText;

@@ -8,23 +8,23 @@ namespace Zalbemex.DbTools.Common
 
     public class RegistryStorageManager
     {
-        private ArrayList _files;
+        private ArrayList _items;
         private string _regKey;
         private ToolStripMenuItem _menu = null;
         private Type _recentItemType;
-        private int _count = 1000;
+        private int _maxCount = 1000;
         public EventHandler MruItemClick;
 
         public EventHandler RecentItemAdded;
 
         public RegistryStorageManager()
         {
-            _files = new ArrayList();
+            _items = new ArrayList();
         }
 
         public void Load( string regKey )
         {
-            _files.Clear();
+            _items.Clear();
             _regKey = regKey;
 
             RegistryKey result = Registry.CurrentUser.OpenSubKey( _regKey, false );
@@ -48,19 +48,18 @@ namespace Zalbemex.DbTools.Common
                         ht.Add( valName, key.GetValue( valName, "" ) );
                     }
 
-                    Type itemType = _recentItemType;
-                    object objFile = Activator.CreateInstance( itemType );
-                    IValueCollection vcolFile = (IValueCollection)objFile;
+                    object objItem = Activator.CreateInstance( _recentItemType );
+                    IValueCollection vcolItem = (IValueCollection)objItem;
 
                     IDictionaryEnumerator enf = ht.GetEnumerator();
 
                     while( enf.MoveNext() )
                     {
-                        vcolFile[enf.Key.ToString()] = enf.Value.ToString();
+                        vcolItem[enf.Key.ToString()] = enf.Value.ToString();
                     }
 
                     key.Close();
-                    _files.Add( objFile );
+                    _items.Add( objItem );
                 }
             }
             finally
@@ -77,7 +76,7 @@ namespace Zalbemex.DbTools.Common
 
             if( obj is IComparer )
             {
-                _files.Sort( ( obj as IComparer ) );
+                _items.Sort( ( obj as IComparer ) );
             }
         }
 
@@ -102,12 +101,12 @@ namespace Zalbemex.DbTools.Common
                     result.DeleteValue( valNames[i] );
                 }
 
-                for( int i = 0 ; i < _count && i < _files.Count ; i++ )
+                for( int i = 0 ; i < _maxCount && i < _items.Count ; i++ )
                 {
                     RegistryKey key = result.CreateSubKey( "Item" + ( i + 1 ).ToString() );
 
-                    IValueCollection vcolFile = (IValueCollection)_files[i];
-                    IDictionaryEnumerator enf = vcolFile.GetEnumerator();
+                    IValueCollection vcolItem = (IValueCollection)_items[i];
+                    IDictionaryEnumerator enf = vcolItem.GetEnumerator();
 
                     while( enf.MoveNext() )
                     {
@@ -129,28 +128,28 @@ namespace Zalbemex.DbTools.Common
 
         public void Add( object info )
         {
-            IValueCollection vcolFile = (IValueCollection)info;
+            IValueCollection vcolItem = (IValueCollection)info;
 
-            for( int i = 0 ; i < _files.Count ; i++ )
+            for( int i = 0 ; i < _items.Count ; i++ )
             {
-                if( _files[i].Equals( vcolFile ) )
+                if( _items[i].Equals( vcolItem ) )
                 {
                     return;
                 }
             }
 
-            while( _files.Count > 0 && _files.Count >= _count )
+            while( _items.Count > 0 && _items.Count >= _maxCount )
             {
-                _files.RemoveAt( _files.Count - 1 );
+                _items.RemoveAt( _items.Count - 1 );
             }
 
-            if( _files.Count > 0 )
+            if( _items.Count > 0 )
             {
-                _files.Insert( 0, info );
+                _items.Insert( 0, info );
             }
             else
             {
-                _files.Add( info );
+                _items.Add( info );
             }
 
             if( RecentItemAdded != null )
@@ -166,7 +165,7 @@ namespace Zalbemex.DbTools.Common
             if( _menu != null )
             {
                 _menu.DropDownItems.Clear();
-                for( int i = 0 ; i < _files.Count ; i++ )
+                for( int i = 0 ; i < _items.Count ; i++ )
                 {
                     string text = ( i + 1 ).ToString();
 
@@ -179,8 +178,8 @@ namespace Zalbemex.DbTools.Common
                         text = text[0] + "&" + text[1];
                     }
 
-                    ToolStripItem item = _menu.DropDownItems.Add( text + " " + _files[i].ToString(), null, MruItemClick );
-                    item.Tag = _files[i];
+                    ToolStripItem item = _menu.DropDownItems.Add( text + " " + _items[i].ToString(), null, MruItemClick );
+                    item.Tag = _items[i];
                 }
 
                 _menu.Enabled = ( _menu.DropDownItems.Count > 0 );
@@ -201,14 +200,14 @@ namespace Zalbemex.DbTools.Common
 
         public int MruListCount
         {
-            get { return _count; }
+            get { return _maxCount; }
             set
             {
-                _count = value;
+                _maxCount = value;
 
-                while( _files.Count > _count )
+                while( _items.Count > _maxCount )
                 {
-                    _files.RemoveAt( _files.Count - 1 );
+                    _items.RemoveAt( _items.Count - 1 );
                 }
 
                 UpdateMenu();
@@ -227,7 +226,7 @@ namespace Zalbemex.DbTools.Common
 
         public ArrayList Items
         {
-            get { return _files; }
+            get { return _items; }
         }
     }
 }

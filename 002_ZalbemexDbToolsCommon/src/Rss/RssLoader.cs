@@ -11,7 +11,7 @@ namespace Zalbemex.DbTools.Common.Rss
     using System.Xml.Xsl;
 
     /// <summary>
-    /// Summary description for rssHandler.
+    /// Summary description for RssLoader.
     /// </summary>
     public class RssLoader
     {
