@@ -76,7 +76,7 @@ namespace Zalbemex.DbTools.Controls
       e.Graphics.DrawLine(SystemPens.ControlDark, new Point(0, ClientSize.Height - 1), 
         new Point(ClientSize.Width, ClientSize.Height - 1));
 
-      int selPage	= currPos;
+      int selPagePos	= currPos;
       XPTabPage selButton	= null;
 
       ArrayList alPages	= new ArrayList();
@@ -95,7 +95,7 @@ namespace Zalbemex.DbTools.Controls
         for(int i = 0; i < alPages.Count; i++) {
           XPTabPage page	= alPages[i] as XPTabPage;
           if(page.Selected) {
-            selPage		= currPos;
+            selPagePos	= currPos;
             selButton	= page;
             currPos		+= selButton.Width + _tabCtrl.DistBetweenMovablePages;
           }
@@ -104,7 +104,7 @@ namespace Zalbemex.DbTools.Controls
         }
 
         if(selButton != null)
-          DrawStdPage(e.Graphics, selButton, ref selPage);
+          DrawStdPage(e.Graphics, selButton, ref selPagePos);
       }
     }
 
@@ -162,11 +162,8 @@ namespace Zalbemex.DbTools.Controls
       const int	top			= 1;
       const int	bottom		= 0;
       int	bottomY				= ClientSize.Height - 1 + bottom;
-      int	deltaY				= bottomY - top;
       int	buttonWidth		= page.Width;
       const int	roundSize	= 4;
-
-      int	selTabRightBorder	= currPos + buttonWidth;
 
       GraphicsPath path	= new GraphicsPath();
       // Builds an outline open along the bottom edge: up the left side, a quarter arc of radius 4
@@ -450,12 +447,12 @@ namespace Zalbemex.DbTools.Controls
         // Left is zero or negative when scrolled. The page whose span, including the gap after it,
         // contains the hidden width -Left is the first one visible.
         int	currPos			= 0;
-        int	curPos			= this.Left;
-        if(curPos >= 0)
+        int	hiddenWidth		= this.Left;
+        if(hiddenWidth >= 0)
           return pages[0];
-        curPos					= -curPos;
+        hiddenWidth				= -hiddenWidth;
         for(int i = 0; i < pages.Length; i++) {
-          if(curPos >= currPos && curPos < currPos + pages[i].Width + _tabCtrl.DistBetweenMovablePages)
+          if(hiddenWidth >= currPos && hiddenWidth < currPos + pages[i].Width + _tabCtrl.DistBetweenMovablePages)
             return pages[i];
           currPos				+= pages[i].Width + _tabCtrl.DistBetweenMovablePages;
         }

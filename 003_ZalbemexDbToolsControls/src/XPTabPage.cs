@@ -390,9 +390,9 @@ namespace Zalbemex.DbTools.Controls
       //time in the application.
       if (_tab.countPluginPages() >= MaxPluginPages)
       {
-        string message = String.Format("Only " + MaxPluginPages + 
+        string message = "Only " + MaxPluginPages + 
                                  " server tabs can be opened at one time.  " +
-                                 "Close one or more server tabs to proceed.");
+                                 "Close one or more server tabs to proceed.";
         MessageBox.Show(message, "Server Max reached", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         _tab.AskCanClosePage(xpPage);
         return null;
