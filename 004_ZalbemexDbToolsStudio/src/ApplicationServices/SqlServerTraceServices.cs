@@ -20,13 +20,13 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		private const int CONNECTION_TIMEOUT = 120; // sec		
 		private const int CONNECTION_TIMEOUT_DIALOG = 30; // sec
 		/// <summary>
-		/// The connection-string templates repeat this name, and the in-use check counts sessions
-		/// by it, so all three must change together.
+		/// The connection-string templates set this name, and the in-use check counts sessions
+		/// by it.
 		/// </summary>
 		private const string CONNECTION_APP_NAME = "sqlcheck"; // property "Application Name in the connection string"
 
-		private const string _userAuthConnectionString = "Persist Security Info=False;server=%servername%;user id=%username%;password=%userpassword%;Connect Timeout=%timeout%;Pooling=true;Application Name=sqlcheck";
-		private const string _windowsAuthConnectionString = "Server=%servername%;Integrated Security=SSPI;Connect Timeout=%timeout%;Pooling=true;Application Name=sqlcheck";
+		private const string _userAuthConnectionString = "Persist Security Info=False;server=%servername%;user id=%username%;password=%userpassword%;Connect Timeout=%timeout%;Pooling=true;Application Name=" + CONNECTION_APP_NAME;
+		private const string _windowsAuthConnectionString = "Server=%servername%;Integrated Security=SSPI;Connect Timeout=%timeout%;Pooling=true;Application Name=" + CONNECTION_APP_NAME;
 		private const string _macros_DatabaseName = "%database%";
 		private const string _macros_ServerName = "%servername%";
 		private const string _macros_UserName = "%username%";
@@ -35,7 +35,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 
 		// Util SQL queries
 		private const string _sqlGetDatabases = "USE master SELECT name FROM sysdatabases WHERE name NOT IN ('master', 'msdb', 'model', 'pubs', 'tempdb')";
-		private const string _sqlCheckAgentIsRunnnig = "SELECT COUNT(*) FROM master.dbo.sysprocesses WHERE program_name LIKE 'SQLAgent%'";
+		private const string _sqlCheckAgentIsRunning = "SELECT COUNT(*) FROM master.dbo.sysprocesses WHERE program_name LIKE 'SQLAgent%'";
 		private const string _sqlGetVersion = "SELECT @@VERSION";
         /// <summary>
         /// Counts every session opened under this application name on the server, not only those
@@ -149,12 +149,12 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		public DataTable ExecuteSql( RecentConnection conn, string sql, string[] paramNames, object[] paramValues )
 		{
 			DataTable dt = new DataTable();
-			using ( SqlConnection propConn = new SqlConnection( GetConnectionString( conn ) ) )
+			using ( SqlConnection sqlConn = new SqlConnection( GetConnectionString( conn ) ) )
 			{
 				try
 				{
-					propConn.Open();
-					using ( SqlCommand cmnd = propConn.CreateCommand() )
+					sqlConn.Open();
+					using ( SqlCommand cmnd = sqlConn.CreateCommand() )
 					{
 						cmnd.CommandText = sql;
 						cmnd.CommandType = CommandType.Text;
@@ -185,7 +185,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 				}
 				finally
 				{
-					propConn.Close();
+					sqlConn.Close();
 				}
                 
 			}
@@ -200,12 +200,12 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		public int ExecuteNonQuery( RecentConnection conn, string sql )
 		{
 			int affectedRows = 0;
-			using ( SqlConnection propConn = new SqlConnection( GetConnectionString( conn ) ) )
+			using ( SqlConnection sqlConn = new SqlConnection( GetConnectionString( conn ) ) )
 			{
 				try
 				{
-					propConn.Open();
-					using ( SqlCommand cmnd = propConn.CreateCommand() )
+					sqlConn.Open();
+					using ( SqlCommand cmnd = sqlConn.CreateCommand() )
 					{
 						cmnd.CommandText = sql;
 						cmnd.CommandTimeout = EXECUTION_TIMEOUT;
@@ -219,7 +219,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 				}
 				finally
 				{
-					propConn.Close();
+					sqlConn.Close();
 				}
 			}
 			return affectedRows;
@@ -318,7 +318,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 			bool isRunning = false;
 			// The connection is opened outside the try block, so a failed open leaves no
 			// connection to close.
-			SqlCommand cmd = new SqlCommand( _sqlCheckAgentIsRunnnig );
+			SqlCommand cmd = new SqlCommand( _sqlCheckAgentIsRunning );
 			cmd.Connection = new SqlConnection( GetConnectionString( conn ) );
 			cmd.Connection.Open();
 			try
@@ -434,12 +434,12 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 		public object ExecuteScalar( RecentConnection conn, string sql )
 		{
 			object result = null;
-			using ( SqlConnection propConn = new SqlConnection( GetConnectionString( conn ) ) )
+			using ( SqlConnection sqlConn = new SqlConnection( GetConnectionString( conn ) ) )
 			{
 				try
 				{
-					propConn.Open();
-					using ( SqlCommand cmnd = propConn.CreateCommand() )
+					sqlConn.Open();
+					using ( SqlCommand cmnd = sqlConn.CreateCommand() )
 					{
 						cmnd.CommandText = sql;
 						cmnd.CommandTimeout = EXECUTION_TIMEOUT;
@@ -453,7 +453,7 @@ namespace Zalbemex.DbTools.Studio.ApplicationServices
 				}
 				finally
 				{
-					propConn.Close();
+					sqlConn.Close();
 				}
 			}
 			return result;

@@ -491,17 +491,17 @@ namespace Zalbemex.DbTools.Studio.Controls
 
         private void menuDisconnect_Click(object sender, EventArgs e)
         {
-            TreeNode node1 = this.treeConnections.SelectedNode;
-            RecentConnection conn = node1.Tag as RecentConnection;
+            TreeNode node = this.treeConnections.SelectedNode;
+            RecentConnection conn = node.Tag as RecentConnection;
             
             conn.Disconnect();
             // The children are replaced by the placeholder so the next expand reconnects and
             // reloads, and the main form is told about the disconnect.
-            node1.Nodes.Clear();
+            node.Nodes.Clear();
 
             TreeNode nodeDummy = new TreeNode(Strings.StatusMessage_RetrievingDatabases);
-            node1.Nodes.Add(nodeDummy);
-            node1.Collapse();
+            node.Nodes.Add(nodeDummy);
+            node.Collapse();
 
             MainForm.Instance.OnServerDisconnect(conn);
         }
@@ -615,13 +615,13 @@ namespace Zalbemex.DbTools.Studio.Controls
         /// Refresh prompts a disconnected server to connect first. Cancelling collapses the node
         /// and leaves its children unchanged.
         /// </summary>
-        private void Refresh(TreeNode node1)
+        private void Refresh(TreeNode node)
         {
-            if (node1 != null
-                && node1.ImageKey.Equals("Server.bmp")
-                && node1.Tag is RecentConnection)
+            if (node != null
+                && node.ImageKey.Equals("Server.bmp")
+                && node.Tag is RecentConnection)
             {
-                RecentConnection conn = node1.Tag as RecentConnection;
+                RecentConnection conn = node.Tag as RecentConnection;
                 if (!conn.Connected)
                 {
                     ServerConnectionForm connectionForm = new ServerConnectionForm(conn);
@@ -629,19 +629,19 @@ namespace Zalbemex.DbTools.Studio.Controls
                     connectionForm.Dispose();
                     if (dlgResult != DialogResult.OK)
                     {
-                        node1.Collapse();
+                        node.Collapse();
                         return;
                     }
                 }
-                node1.Nodes.Clear();
-                RefreshServerNode(node1);
-                node1.Expand();
+                node.Nodes.Clear();
+                RefreshServerNode(node);
+                node.Expand();
             }
-            else if (node1 != null
-                && node1.ImageKey.Equals("Database.bmp"))
+            else if (node != null
+                && node.ImageKey.Equals("Database.bmp"))
             {
-                node1.Nodes.Clear();
-                RefreshDatabase(node1);
+                node.Nodes.Clear();
+                RefreshDatabase(node);
             }
         }
 
