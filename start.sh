@@ -4,7 +4,7 @@
 set -u
 cd "$(dirname "$0")"
 dotnet build ZalbemexDbTools.sln -nologo -v q >/dev/null && dotnet build stubs/SqlServerStub -nologo -v q >/dev/null || exit 1
-bin=004_ZalbemexDbToolsStudio/bin/Debug/net48
+bin=Zalbemex.DbTools.Studio/bin/Debug/net48
 cp examples/ExamplePlugin/bin/Debug/net48/Zalbemex.DbTools.ExamplePlugin.dll "$bin/"
 dotnet stubs/SqlServerStub/bin/Debug/net10.0/SqlServerStub.dll --port 14330 --data "${SQLSTUB_DATA:-$HOME/.local/share/SqlServerStub}" \
   --database Sales --database Inventory --login sa:Secret1:sysadmin &
